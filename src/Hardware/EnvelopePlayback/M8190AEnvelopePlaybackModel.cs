@@ -10,7 +10,6 @@ namespace SignalStudio.Hardware.EnvelopePlayback
   using SignalStudio.Models;
   using System.Threading;
   using System.Windows;
-  using System.Windows.Media.Media3D;
 
   /// <summary>
   /// Models SG
@@ -174,7 +173,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
     public override object CreateViewModel()
     {
-      return new AwgEnvelopePlaybackViewModel(this);
+      return new M8190AEnvelopePlaybackViewModel(this);
     }
     public override void Abort()
     {

@@ -726,7 +726,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         #region instrument common method
 
         /// <summary>
-        /// Creates the VISA COM objects on every call, even when already connected. Both this step
+        /// Creates the VISA objects on every call, even when already connected. Both this step
         /// and the early return below come before any open, so a repeat call does no I/O.
         /// </summary>
         public override void Connect(string address)
@@ -738,12 +738,10 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             try
             {
                  
-                 // Any failure to create or activate the COM types is reported as the IO library
-                 // being absent. The original exception is dropped.
-                 Type resourceManagerType = Type.GetTypeFromCLSID(new Guid("DB8CBF1C-D6D3-11D4-AA51-00A024EE30BD"));
-                 Type formattedIO488Type = Type.GetTypeFromCLSID(new Guid("DB8CBF1D-D6D3-11D4-AA51-00A024EE30BD"));
-                 rm = (IResourceManager3)(Activator.CreateInstance(resourceManagerType));
-                 fIO = (IFormattedIO488)(Activator.CreateInstance(formattedIO488Type));
+                 // Any failure to create the VISA types is reported as the IO library being
+                 // absent. The original exception is dropped.
+                 rm = new ResourceManager();
+                 fIO = new FormattedIO488();
             }
             catch
             {

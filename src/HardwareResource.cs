@@ -19,7 +19,7 @@ namespace SignalStudio
   /// Please note that if a signal generator has more than one slot it will have any HardwareResource instance for each slot and for the main chassis.
   /// </remarks>
   [Obfuscation(Exclude = true)]
-  public class HardwareResourceM8190
+  public class HardwareResource
   {
     /// <summary>
     /// Name of the resource.
@@ -127,9 +127,9 @@ namespace SignalStudio
     public IDictionary<string, object> Data { get; set; }
 
    /// <summary>
-    /// Initializes a new instance of the <see cref="HardwareResourceM8190"/> class.
+    /// Initializes a new instance of the <see cref="HardwareResource"/> class.
     /// </summary>
-    public HardwareResourceM8190()
+    public HardwareResource()
     {
       this.Name = string.Empty;
       this.Index = 0;
@@ -201,10 +201,10 @@ namespace SignalStudio
         scpi.WriteString("*OPT?", true);
         string opts = scpi.ReadString();
         this.Options = opts;
-        // The reply to this query is never read and ExtOptions is always set to an empty string,
-        // so the reply is left in the instrument's output buffer.
+        // The reply is read here, so it is not left in the instrument's output buffer for the
+        // next query.
         scpi.WriteString(":SYSTem:LICense:EXTernal:LIST?", true);
-        string expt = "";
+        string expt = scpi.ReadString();
         this.ExtOptions = expt;
         this.Connected = true;
       }
