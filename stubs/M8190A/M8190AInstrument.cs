@@ -257,7 +257,7 @@ namespace M8190A
       }
       else if (header == "INIT:IMM" + n)
       {
-        this.Running.UnionWith(this.Answer("INST:COUP:STAT", parameters) == "1" ? new[] { 1, 2 } : new[] { n });
+        this.Running.UnionWith(this.Settings.GetValueOrDefault("INST:COUP:STAT") == "1" ? new[] { 1, 2 } : new[] { n });
       }
       else if (header == "ABOR" + n)
       {
