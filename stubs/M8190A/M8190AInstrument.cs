@@ -91,6 +91,11 @@ namespace M8190A
       }));
     }
 
+    private static (string Pattern, double Min, double Max, bool Checked) RangeOf(string header)
+    {
+      return Ranges.FirstOrDefault(x => Regex.IsMatch(header, "^" + x.Pattern + "$"));
+    }
+
     private void Accept()
     {
       try
@@ -194,7 +199,7 @@ namespace M8190A
           return string.Empty;
       }
 
-      var range = Ranges.FirstOrDefault(x => Regex.IsMatch(header, "^" + x.Pattern + "$"));
+      var range = RangeOf(header);
       if (range.Pattern != null && parameters.Length == 1 && (parameters[0] == "MIN" || parameters[0] == "MAX"))
       {
         return (parameters[0] == "MIN" ? range.Min : range.Max).ToString("R", CultureInfo.InvariantCulture);
@@ -207,7 +212,7 @@ namespace M8190A
     {
       var channel = Regex.Match(header, @"^(?:TRAC|SOUR:STAB|INIT:IMM|ABOR)(\d)");
       int n = channel.Success ? int.Parse(channel.Groups[1].Value) : 0;
-      var range = Ranges.FirstOrDefault(x => x.Checked && Regex.IsMatch(header, "^" + x.Pattern + "$"));
+      var range = RangeOf(header);
       if (header == "*CLS")
       {
         this.Errors.Clear();
@@ -219,7 +224,7 @@ namespace M8190A
         this.Tables.Clear();
         this.Running.Clear();
       }
-      else if (range.Pattern != null && !(double.TryParse(parameters.FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out double number) && number >= range.Min && number <= range.Max))
+      else if (range.Checked && !(double.TryParse(parameters.FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out double number) && number >= range.Min && number <= range.Max))
       {
         this.Errors.Enqueue(OutOfRange);
       }
