@@ -223,29 +223,25 @@ namespace SignalStudio
         return false;
       }
 
-      // Only the first occurrence is checked; if it is not bounded by a separator, the search
-      // stops and returns false, even when a later occurrence would match.
-      int index = this.Options.IndexOf(option);
-      if (index < 0)
+      // Each occurrence is checked in turn, until one is bounded by separators.
+      for (int index = this.Options.IndexOf(option); index >= 0; index = this.Options.IndexOf(option, index + 1))
       {
-        return false;
-      }
+        // The match must start the string or follow a space or comma, so "51" is not found inside
+        // "551".
+        if (index > 0 && this.Options[index - 1] != ' ' && this.Options[index - 1] != ',')
+        {
+          continue;
+        }
 
-      // The match must start the string or follow a space or comma, so "51" is not found inside
-      // "551".
-      if (index > 0 && this.Options[index - 1] != ' ' && this.Options[index - 1] != ',')
-      {
-        return false;
-      }
-
-      // Find the option followed immediately. For example "551 552 553" should not find "55" because there is no gap between "55" and "1,".
-      if (this.Options.Length == index + option.Length)
-      {
-        return true;  // option is at the end of the options.
-      }
-      if (this.Options[index + option.Length] == ' ' || this.Options[index + option.Length] == ',')
-      {
-        return true;
+        // Find the option followed immediately. For example "551 552 553" should not find "55" because there is no gap between "55" and "1,".
+        if (this.Options.Length == index + option.Length)
+        {
+          return true;  // option is at the end of the options.
+        }
+        if (this.Options[index + option.Length] == ' ' || this.Options[index + option.Length] == ',')
+        {
+          return true;
+        }
       }
       return false;
     }
@@ -264,9 +260,9 @@ namespace SignalStudio
       }
 
       var me = this;
-      // Unlike Has, this uses plain substring matching, so "55" counts as present when Options is
-      // "551 552". Null and blank entries are ignored, and entries are trimmed before matching.
-      var misingOptions = requiredOptions.Where(x => x != null).Select(x => x.Trim()).Where(x => x.Length > 0 && me.Options.IndexOf(x) < 0).ToArray();
+      // Each entry is matched as Has does, so "55" is missing when Options is "551 552". Null and
+      // blank entries are ignored, and entries are trimmed before matching.
+      var misingOptions = requiredOptions.Where(x => x != null).Select(x => x.Trim()).Where(x => x.Length > 0 && !me.Has(x)).ToArray();
       if (misingOptions.Length != 0)
       {
         // The singular message names only the first missing option; with several missing options
@@ -322,9 +318,9 @@ namespace SignalStudio
       }
 
       var me = this;
-      // Uses substring matching as CheckAll does, so any entry contained anywhere in Options
-      // counts as a match.
-      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && me.Options.IndexOf(x) >= 0);
+      // Matches each entry as Has does, like CheckAll, so an entry only inside a longer option
+      // does not count.
+      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && me.Has(x));
       if (matchingOption == null)
       {
         string text = string.Format("Option {0} is required for {1}.", requiredOptions[0], me.ModelNumber);
@@ -377,7 +373,7 @@ namespace SignalStudio
       }
 
       var me = this;
-      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && me.Options.IndexOf(x) >= 0);
+      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && me.Has(x));
       return matchingOption != null;
     }
 

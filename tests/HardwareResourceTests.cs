@@ -20,6 +20,7 @@ namespace SignalStudio.Hardware.M8190A.Tests
     [InlineData("002,AMP,SEQ", "AMP", true)]
     [InlineData("551 552", "55", false)]
     [InlineData("551 552", "51", false)]
+    [InlineData("5511 551", "551", true)]
     [InlineData("551 552", "", false)]
     public void HasFindsAnOptionOnlyBetweenSeparators(string options, string option, bool expected)
     {
@@ -33,6 +34,7 @@ namespace SignalStudio.Hardware.M8190A.Tests
 
       Assert.Equal(string.Empty, resource.CheckAll("002, AMP"));
       Assert.Equal("Option SEQ is required for M8190A.", resource.CheckAll("002,SEQ", false));
+      Assert.Equal("Option AM is required for M8190A.", resource.CheckAll("AM", false));
       Assert.Equal("Options X, Y and Z are required for M8190A.", Assert.Throws<InvalidInstrumentException>(() => resource.CheckAll(new[] { "X", "AMP", "Y", "Z" })).Message);
     }
 
@@ -44,6 +46,8 @@ namespace SignalStudio.Hardware.M8190A.Tests
       Assert.Equal(string.Empty, resource.CheckAny("SEQ,AMP"));
       Assert.Equal("One of the options(SEQ/14B) is required for M8190A.", resource.CheckAny("SEQ,14B", false));
       Assert.Throws<InvalidInstrumentException>(() => resource.CheckAny(new[] { "SEQ" }));
+      Assert.Throws<InvalidInstrumentException>(() => resource.CheckAny(new[] { "AM" }));
+      Assert.False(resource.HasAny("AM,00"));
       Assert.True(resource.HasAny("SEQ,002"));
       Assert.False(resource.HasAny("SEQ,14B"));
       Assert.True(resource.HasAny((string)null));
