@@ -69,6 +69,11 @@ namespace SignalStudio.Hardware.M8190A.Tests
         new[] { "0.5", "0.5", "0.5", "0.5", "DNRZ", "DNRZ", "DC", "DC", "1000000000", "INT", "EXT", "100000000", "0", "0" },
         new[] { "DC1:VOLT:OFFS", "DC2:VOLT:OFFS", "DC1:VOLT:AMPL", "DC2:VOLT:AMPL", "DAC1:FORM", "DAC2:FORM", "OUTP1:ROUT", "OUTP2:ROUT", "FREQ:RAST", "FREQ:RAST:SOUR1", "ROSC:SOUR", "ROSC:FREQ", "ARM:CDEL1", "ARM:DEL1" }.Select(x => bench[x]));
       Assert.Equal(0.3e-9, double.Parse(bench["ARM:CDEL2"], System.Globalization.CultureInfo.InvariantCulture), 1e-13);
+
+      // A negative delay rounds to the nearer whole sample below it too: -1.6 ns is -2 samples and 0.4 ns.
+      bench.Model.EnvelopeSignalGeneratorModel.TriggerDelay = -1.6e-9;
+      bench.Model.SetupForEtOuput();
+      Assert.Equal(0.4e-9, double.Parse(bench["ARM:CDEL2"], System.Globalization.CultureInfo.InvariantCulture), 1e-13);
     }
 
     [Fact]
@@ -90,7 +95,7 @@ namespace SignalStudio.Hardware.M8190A.Tests
     [Fact]
     public void DownloadPutsFourteenBitWordsIntoSegmentTwoOfBothChannels()
     {
-      using var bench = new Bench().Connected();
+      using var bench = new Bench().Connected().Connected();
 
       bench.Model.Download(new[] { 0.5f, -1f, 0.25f }, "envelope");
 
@@ -134,6 +139,10 @@ namespace SignalStudio.Hardware.M8190A.Tests
       Assert.Same(bench.Model.EnvelopeSignalGeneratorModel.Driver, connection.Awg);
       Assert.False(bench.Model.IsConnected);
       Assert.False(((M8190AEnvelopeSignalGenerator3)connection.Awg).IsConnected());
+      Assert.True(System.Threading.SpinWait.SpinUntil(() => bench.Instrument.Sessions == 0, 5000));
+
+      bench.Connected().Model.Disconnect();
+      Assert.True(System.Threading.SpinWait.SpinUntil(() => bench.Instrument.Sessions == 0, 5000));
     }
   }
 }

@@ -34,6 +34,11 @@ namespace Ivi.Visa.Interop
     /// Reads the oldest unread reply, with its line end.
     /// </summary>
     string Read();
+
+    /// <summary>
+    /// Closes the session.
+    /// </summary>
+    void Close();
   }
 
   /// <summary>
@@ -82,11 +87,13 @@ namespace Ivi.Visa.Interop
 
     private class SocketSession : IMessage
     {
+      private readonly TcpClient client;
       private readonly BinaryReader reader;
       private readonly BinaryWriter writer;
 
       public SocketSession(TcpClient client)
       {
+        this.client = client;
         client.NoDelay = true;
         this.reader = new BinaryReader(client.GetStream());
         this.writer = new BinaryWriter(client.GetStream());
@@ -112,6 +119,11 @@ namespace Ivi.Visa.Interop
         }
 
         return Encoding.ASCII.GetString(this.reader.ReadBytes(length));
+      }
+
+      public void Close()
+      {
+        this.client.Close();
       }
     }
   }

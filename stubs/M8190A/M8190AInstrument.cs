@@ -29,6 +29,7 @@ namespace M8190A
     };
 
     private TcpListener listener;
+    private int sessions;
 
     public M8190AInstrument(string options)
     {
@@ -54,6 +55,9 @@ namespace M8190A
 
     /// <summary>The error queue, oldest first.</summary>
     public Queue<string> Errors { get; } = new Queue<string>();
+
+    /// <summary>The sessions that are open.</summary>
+    public int Sessions => this.sessions;
 
     /// <summary>
     /// Listens on 127.0.0.1; port 0 picks a free one.
@@ -115,6 +119,7 @@ namespace M8190A
     private void Serve(TcpClient client)
     {
       var replies = new Queue<string>();
+      Interlocked.Increment(ref this.sessions);
       using (client)
       {
         var reader = new BinaryReader(client.GetStream());
@@ -150,6 +155,7 @@ namespace M8190A
         catch (IOException)
         {
           // The session was closed.
+          Interlocked.Decrement(ref this.sessions);
         }
       }
     }
@@ -168,6 +174,11 @@ namespace M8190A
       }
 
       this.Print?.Invoke(block == null ? text : text + "#<" + block.Length + " bytes>");
+      if (Regex.IsMatch(text, @",\s*,"))
+      {
+        this.Errors.Enqueue("-109,\"Missing parameter\"");
+        return;
+      }
 
       int space = text.IndexOfAny(new[] { ' ', '\t' });
       string header = space < 0 ? text : text.Substring(0, space);

@@ -114,6 +114,11 @@ namespace SignalStudio.Hardware.EnvelopePlayback
           driver.Close();
         }
       }
+      else
+      {
+        // With no connection given, the driver that Connect opened is closed.
+        this.EnvelopeSignalGeneratorModel.Driver.Close();
+      }
       this.EnvelopeSignalGeneratorModel.IsConnected = false;
     }
 

@@ -80,10 +80,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 // 15.36e6 = 31.25 us.
                 double stepDelay = 1.0 / sampleRate * GRANULARTY_LENGTH; //为保证RF同步，IQ延时需要是AIQ48320/AIQ16320的整数倍
 
-                // Truncates toward zero, so this is the floor for positive delays and the ceiling
-                // for negative ones; the next lines choose the nearer of this count and the count
-                // plus one.
-                DummyWaveformCount = (int)(value / stepDelay); //IQ信号分离后，根据IQ延时插入空的IQ波形长度    
+                // The floor, for negative delays too; the next lines choose the nearer of this count
+                // and the count plus one.
+                DummyWaveformCount = (int)Math.Floor(value / stepDelay); //IQ信号分离后，根据IQ延时插入空的IQ波形长度    
 
                 // Distance from the requested delay to the segment boundary at the truncated
                 // count.
@@ -260,18 +259,15 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             // Clears the instrument error queue so that the error check at the end of Trig reports
             // only errors raised after this download.
             Send("*CLS");
-            // Scales the samples to signed 16-bit and then shifts left by 2, placing the value in
-            // the upper 14 bits of the word. Example: 0.5 gives 16384, and 16384 << 2 wraps as a
-            // short to 0.
+            // Scales the samples to signed 14-bit and then shifts left by 2, placing the value in
+            // the upper 14 bits of the word. Example: 0.5 gives 4095, and 4095 << 2 is 16380.
             short[] newWaveformData = new short[waveformData.Length];
 
             for (int i = 0; i < waveformData.Length; i++)
             {
-                // Inputs are assumed to lie in [-1, 1). An input of 1.0 gives 32768, which does
-                // not fit a short and wraps on the cast.
-                newWaveformData[i] = (short)((float)waveformData[i] * 32768.0f);
-                // The shift is done on an int and then cast back, so any value outside +/-8191
-                // loses its top bits instead of saturating.
+                // Inputs are assumed to lie in [-1, 1]: 1.0 gives 8191, the largest 14-bit value.
+                newWaveformData[i] = (short)((float)waveformData[i] * 8191.0f);
+                // The shift is done on an int and then cast back; +/-8191 shifted still fits.
                 newWaveformData[i] = (short)((short)newWaveformData[i] << 2);
             }
 
@@ -315,7 +311,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             Send(string.Format(":TRACe{0}:DEFine {1},", channel, segmentId) + length.ToString());
 
             //write the given length of waveform data into the given segment - RAW Format
-            Send(string.Format(":TRAC{0}:DATA {1},0,", channel, segmentId) + GetNumericValues(data));
+            Send(string.Format(":TRAC{0}:DATA {1},0", channel, segmentId) + GetNumericValues(data));
 
             //enable output
             Send(string.Format(":OUTPut{0} {1}", channel, segmentId));
@@ -335,7 +331,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             Send(string.Format(":TRACe:DEFine {0},", segmentId) + length.ToString());
 
             //write the given length of waveform data into the given segment - RAW Format
-            Send(string.Format(":TRAC:DATA {0},0,", segmentId) + GetNumericValues(data));
+            Send(string.Format(":TRAC:DATA {0},0", segmentId) + GetNumericValues(data));
 
             //enable output
             Send(string.Format(":OUTPut {0}", segmentId));
@@ -346,7 +342,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
         /// <summary>
         /// Every value, including the first, is preceded by a comma. This matches the command
-        /// prefixes above, which end in "0," so that offset 0 is followed by the data list.
+        /// prefixes above, which end in the offset "0", so that the offset is followed by the data
+        /// list.
         /// </summary>
         private string GetNumericValues(short[] data)
         {
@@ -382,10 +379,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             MakeSequence(1, 1, 0, 1, 0, 2, 0, envelopeWaveformLength - 1);
 
             // Rewrites entries 0 and 1 with control words and loop 1. This replaces the two
-            // entries just written, and entry 1 now points at segment 2 but ends at the padding
-            // length.
+            // entries just written; entry 1 plays the whole envelope in segment 2.
             MakeSequence(1, 0, 0x10000000, 1, 1, 1, 0, dummyWaveformLength - 1);
-            MakeSequence(1, 1, 0x40010000, 1, 1, 2, 0, dummyWaveformLength - 1);
+            MakeSequence(1, 1, 0x40010000, 1, 1, 2, 0, envelopeWaveformLength - 1);
 
             // Channel 2 receives the same table as channel 1, so both outputs follow the same
             // segment order.
@@ -393,7 +389,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             MakeSequence(2, 1, 0, 1, 0, 2, 0, envelopeWaveformLength - 1);
 
             MakeSequence(2, 0, 0x10000000, 1, 1, 1, 0, dummyWaveformLength - 1);
-            MakeSequence(2, 1, 0x40010000, 1, 1, 2, 0, dummyWaveformLength - 1);
+            MakeSequence(2, 1, 0x40010000, 1, 1, 2, 0, envelopeWaveformLength - 1);
 
 
             // STS mode makes the channels play from the sequence table instead of a single
@@ -523,9 +519,11 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         /// </summary>
         public override void Close()
         {
-            // Only local flags are cleared. No command is sent to the instrument.
+            // Local flags are cleared and the session is closed. No command is sent to the
+            // instrument.
             hardwareResource.Connected = false;
             isConnected = false;
+            this.IO?.Close();
         }
         #endregion
 
@@ -818,9 +816,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                // Queries the offset MIN, not the amplitude, even though the property is named for
-                // amplitude.
-                double d = QueryNumber(":DC1:VOLT:OFFS? MIN");
+                double d = QueryNumber(":DC1:VOLT:AMPL? MIN");
                 return d;
             }
         }
@@ -854,9 +850,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 var route = Query(":OUTP1:ROUT?");
-                // Contains is used here, not StartsWith. The AC test runs first, and it also
-                // matches any reply that has "AC" anywhere in it, such as "DAC".
-                if (route.ToUpper().Contains("AC"))
+                // StartsWith is used for AC, so the direct route's reply "DAC" is not taken for AC.
+                if (route.ToUpper().StartsWith("AC"))
                 {
                     var d = QueryNumber(":AC1:VOLT:AMPL?");
                     return d;
@@ -868,16 +863,16 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 }
                 else
                 {
-                    // In the direct (DAC) route the getter returns the DAC offset, while the
-                    // setter writes the DAC amplitude.
-                    var d = QueryNumber(":DAC1:VOLT:OFFS?");
+                    // In the direct (DAC) route the getter reads the DAC amplitude that the setter
+                    // writes.
+                    var d = QueryNumber(":DAC1:VOLT:AMPL?");
                     return d;
                 }
             }
             set
             {
                 var route = Query(":OUTP1:ROUT?");
-                if (route.ToUpper().Contains("AC"))
+                if (route.ToUpper().StartsWith("AC"))
                 {
                     SendNumber(":AC1:VOLT:AMPL ", value);
                 }
@@ -896,7 +891,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 var route = Query(":OUTP2:ROUT?");
-                if (route.ToUpper().Contains("AC"))
+                if (route.ToUpper().StartsWith("AC"))
                 {
                     var d = QueryNumber(":AC2:VOLT:AMPL?");
                     return d;
@@ -908,14 +903,14 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 }
                 else
                 {
-                    var d = QueryNumber(":DAC2:VOLT:OFFS?");
+                    var d = QueryNumber(":DAC2:VOLT:AMPL?");
                     return d;
                 }
             }
             set
             {
                 var route = Query(":OUTP2:ROUT?");
-                if (route.ToUpper().Contains("AC"))
+                if (route.ToUpper().StartsWith("AC"))
                 {
                     SendNumber(":AC2:VOLT:AMPL ", value);
                 }
@@ -935,7 +930,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             {
                 var route = Query(":OUTP1:ROUT?");
                 // With the AC route the offset always reads 0, and the setter sends nothing.
-                if (route.ToUpper().Contains("AC"))
+                if (route.ToUpper().StartsWith("AC"))
                 {
                     return 0;
                 }
@@ -953,7 +948,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             set
             {
                 var route = Query(":OUTP1:ROUT?");
-                if (route.ToUpper().Contains("AC"))
+                if (route.ToUpper().StartsWith("AC"))
                 {
                 }
                 else if (route.ToUpper().Contains("DC"))
@@ -971,7 +966,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 var route = Query(":OUTP2:ROUT?");
-                if (route.ToUpper().Contains("AC"))
+                if (route.ToUpper().StartsWith("AC"))
                 {
                     return 0;
                 }
@@ -989,7 +984,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             set
             {
                 var route = Query(":OUTP2:ROUT?");
-                if (route.ToUpper().Contains("AC"))
+                if (route.ToUpper().StartsWith("AC"))
                 {
                 }
                 else if (route.ToUpper().Contains("DC"))

@@ -73,9 +73,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 // SampleRate, or ExternalFrequencyRaster, must be set before this property,
                 // because the split uses the rate in effect at assignment time.
                 double length = ((1 / this.sampleRate) * GRANULARTY_LENGTH);
-                // Truncation gives the granule count just below the requested delay. Example: 10
-                // µs / 3.125 µs = 3.2, which truncates to 3.
-                DummyWaveformCount = (int)(value / length);
+                // The floor gives the granule count just below the requested delay. Example: 10
+                // µs / 3.125 µs = 3.2, which gives 3.
+                DummyWaveformCount = (int)Math.Floor(value / length);
                 double leftError = Math.Abs(value - DummyWaveformCount * GRANULARTY_LENGTH * (1 / this.sampleRate));
                 double rightError = Math.Abs(value - ((DummyWaveformCount + 1) * GRANULARTY_LENGTH * (1 / this.sampleRate)));
                 // The nearer of the two neighbouring granule counts is kept, and a tie goes to the
@@ -299,7 +299,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             DownloadWaveform(1, 2, data.Length / 2, data);
             DownloadWaveform(2, 1, dataZero.Length / 2, dataZero);
             DownloadWaveform(2, 2, data.Length / 2, data);
-            this.dummyWaveformLength = waveformData.Length / 2;
+            this.dummyWaveformLength = dataZero.Length / 2;
             this.envelopeWaveformLength = data.Length / 2;
         }
 
@@ -400,17 +400,16 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             var dcv = DCAmplitudeMAX;
             var dcv1 = DCAmplitudeMIN;
-            // The count set by TriggerDelay is replaced by 1 here, so this method always takes the
-            // sequence branch.
-            DummyWaveformCount = 1;
+            // The count set by TriggerDelay decides the branch: with no whole granule of delay the
+            // envelope plays alone.
             if (DummyWaveformCount != 0)
             {
-                // Entry 0 plays the last GRANULARTY_LENGTH + 1 samples of segment 1, repeated
+                // Entry 0 plays the last GRANULARTY_LENGTH samples of segment 1, repeated
                 // DummyWaveformCount times, and entry 1 plays all of segment 2 once. Both channels
                 // receive identical tables, so only the delay lines separate them.
-                MakeSequence(1, 0, 268435456, 1, DummyWaveformCount, 1, dummyWaveformLength - (GRANULARTY_LENGTH + 1), dummyWaveformLength - 1);
+                MakeSequence(1, 0, 268435456, 1, DummyWaveformCount, 1, dummyWaveformLength - GRANULARTY_LENGTH, dummyWaveformLength - 1);
                 MakeSequence(1, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
-                MakeSequence(2, 0, 268435456, 1, DummyWaveformCount, 1, dummyWaveformLength - (GRANULARTY_LENGTH + 1), dummyWaveformLength - 1);
+                MakeSequence(2, 0, 268435456, 1, DummyWaveformCount, 1, dummyWaveformLength - GRANULARTY_LENGTH, dummyWaveformLength - 1);
                 MakeSequence(2, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
                 // STS mode makes the channels run the sequence tables built above instead of a
                 // single selected segment.
@@ -531,7 +530,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             // This writes one entry of a channel's sequence table, in the order: index, control
             // word, two loop counts, segment ID, start offset and end offset. The end offset is
             // inclusive, so a span from s to e plays e − s + 1 samples.
-            fIO.WriteString(string.Format(":SOURce:STABle{0}:DATA {1},{2},{3},{4},{5},{6},{7}", new object[]{channel, index, control, seqLoop, seqLoop,
+            fIO.WriteString(string.Format(":SOURce:STABle{0}:DATA {1},{2},{3},{4},{5},{6},{7}", new object[]{channel, index, control, seqLoop, segLoop,
                 segId, segStartOff, segEndOff}), true);
         }
 
@@ -598,9 +597,11 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
         public override void Close()
         {
-            // Only the connection flags are cleared here; the VISA session is not closed.
+            // Clears the connection flags and closes the VISA sessions opened in Connect.
             hardwareResource.Connected = false;
             isConnected = false;
+            fIO.IO?.Close();
+            this.IO?.Close();
         }
         #endregion
 
@@ -1048,7 +1049,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                double value = QueryNumber(":DC1:VOLT:OFFS? MIN");
+                double value = QueryNumber(":DC1:VOLT:AMPL? MIN");
                 return value;
             }
         }
@@ -1076,9 +1077,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 // The route is queried on every access. The AC, DC or DAC branch is chosen by a
-                // substring test on the reply.
+                // test on the reply: it starts with AC, or holds DC.
                 string outrout = Query(":OUTP1:ROUT?");
-                if (outrout.ToUpper().Contains("AC"))
+                if (outrout.ToUpper().StartsWith("AC"))
                 {
                     double amplitudeAC = QueryNumber(":AC1:VOLT:AMPL?");
                     return amplitudeAC;
@@ -1088,13 +1089,13 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                     double value2 = QueryNumber(":DC1:VOLT:AMPL?");
                     return value2;
                 }
-                double value = QueryNumber(":DAC1:VOLT:OFFS?");
+                double value = QueryNumber(":DAC1:VOLT:AMPL?");
                 return value;
             }
             set
             {
                 string outrout = Query(":OUTP1:ROUT?");
-                if (outrout.ToUpper().Contains("AC"))
+                if (outrout.ToUpper().StartsWith("AC"))
                 {
                     SendNumber(":AC1:VOLT:AMPL ", value);
                 }
@@ -1114,7 +1115,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 string outrout = Query(":OUTP2:ROUT?");
-                if (outrout.ToUpper().Contains("AC"))
+                if (outrout.ToUpper().StartsWith("AC"))
                 {
                     double amplitudeAC = QueryNumber(":AC2:VOLT:AMPL?");
                     return amplitudeAC;
@@ -1124,13 +1125,13 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                     double value2 = QueryNumber(":DC2:VOLT:AMPL?");
                     return value2;
                 }
-                double value = QueryNumber(":DAC2:VOLT:OFFS?");
+                double value = QueryNumber(":DAC2:VOLT:AMPL?");
                 return value;
             }
             set
             {
                 string outrout = Query(":OUTP2:ROUT?");
-                if (outrout.ToUpper().Contains("AC"))
+                if (outrout.ToUpper().StartsWith("AC"))
                 {
                     SendNumber(":AC2:VOLT:AMPL ", value);
                 }
@@ -1150,7 +1151,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 string outrout = Query(":OUTP1:ROUT?");
-                if (outrout.ToUpper().Contains("AC"))
+                if (outrout.ToUpper().StartsWith("AC"))
                 {
                     // The AC route has no offset here: the getter reports 0 and the setter sends
                     // nothing.
@@ -1167,7 +1168,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             set
             {
                 string outrout = Query(":OUTP1:ROUT?");
-                if (outrout.ToUpper().Contains("AC"))
+                if (outrout.ToUpper().StartsWith("AC"))
                 {
                     return;
                 }
@@ -1188,7 +1189,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 string outrout = Query(":OUTP2:ROUT?");
-                if (outrout.ToUpper().Contains("AC"))
+                if (outrout.ToUpper().StartsWith("AC"))
                 {
                     return 0;
                 }
@@ -1203,7 +1204,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             set
             {
                 string outrout = Query(":OUTP2:ROUT?");
-                if (outrout.ToUpper().Contains("AC"))
+                if (outrout.ToUpper().StartsWith("AC"))
                 {
                     return;
                 }

@@ -50,8 +50,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
         /// <summary>
         /// Splits a delay into whole sample periods (DelaySampleCount, used by Trig3) plus a
-        /// sub-sample remainder set on the channel output delays. The cast truncates toward zero,
-        /// and the next two lines round to the nearest sample, with ties going to the lower count.
+        /// sub-sample remainder set on the channel output delays. The floor is taken first, for
+        /// negative delays too, and the next two lines round to the nearest sample, with ties
+        /// going to the lower count.
         /// </summary>
         public override double TriggerDelay
         {
@@ -59,7 +60,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             {
                 // Uses the cached sampleRate, which is changed by SampleRate and
                 // ExternalFrequencyRaster but never read back from the instrument.
-                DelaySampleCount = (int)(value / (1.0 / sampleRate));
+                DelaySampleCount = (int)Math.Floor(value / (1.0 / sampleRate));
                 double remainDelay1 = Math.Abs(value - DelaySampleCount * (1.0 / sampleRate));
                 double remainDelay2 = Math.Abs(value - (DelaySampleCount + 1) * (1.0 / sampleRate));
                 DelaySampleCount = remainDelay1 <= remainDelay2 ? DelaySampleCount : DelaySampleCount + 1;
@@ -334,9 +335,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             DownloadWaveform(2, 1, byteArray_dummy.Length / 2, byteArray_dummy);
             DownloadWaveform(2, 2, byteArray_envlelope.Length / 2, byteArray_envlelope);
 
-            // Trig computes its tail offsets from this value, so it must stay consistent with what
-            // Trig expects from segment 1.
-            dummyWaveformLength = waveformData.Length / 2;
+            // Trig computes its tail offsets from this value, the sample count of segment 1.
+            dummyWaveformLength = byteArray_dummy.Length / 2;
             envelopeWaveformLength = byteArray_envlelope.Length / 2;
         }
 
@@ -522,18 +522,18 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 int segmentID = 1;
                 int segmentAndLoop = 2;
 
-                // With dummyWaveformLength L, entry 0 plays samples L-49 .. L-1 because of the -1
-                // below. For example, L = 500 gives 451 .. 499.
+                // With dummyWaveformLength L, entry 0 plays the last granule, samples L-48 .. L-1.
+                // For example, L = 1000 gives 952 .. 999.
                 int startOffset = dummyWaveformLength - GRANULARTY_LENGTH * 1;
                 int endOffset = dummyWaveformLength - 1;
                 // Entry 0 and entry 1 carry different control words. The same pair is written to
                 // channel 2 so that both coupled channels run identical sequences.
-                MakeSequence(1, 0, 0x10000000, 1, DummyWaveformCount, segmentID, startOffset - 1, endOffset);
+                MakeSequence(1, 0, 0x10000000, 1, DummyWaveformCount, segmentID, startOffset, endOffset);
                 // sequence chain 2, envelope waveform
                 MakeSequence(1, 1, 1073807360, 1, 1, segmentAndLoop, 0, envelopeWaveformLength - 1);
 
 
-                MakeSequence(2, 0, 0x10000000, 1, DummyWaveformCount, segmentID, startOffset - 1, endOffset);
+                MakeSequence(2, 0, 0x10000000, 1, DummyWaveformCount, segmentID, startOffset, endOffset);
                 // sequence chain 2, envelope waveform
                 MakeSequence(2, 1, 1073807360, 1, 1, segmentAndLoop, 0, envelopeWaveformLength - 1);
 
@@ -726,8 +726,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         #region instrument common method
 
         /// <summary>
-        /// Creates the VISA objects on every call, even when already connected. Both this step
-        /// and the early return below come before any open, so a repeat call does no I/O.
+        /// Returns at once when already connected, keeping the open session, so a repeat call
+        /// does no I/O.
         /// </summary>
         public override void Connect(string address)
         {
@@ -735,6 +735,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             {
                 throw new InvalidOperationException("Address can not be empty");
             }
+            if (isConnected)
+                return;
             try
             {
                  
@@ -750,9 +752,6 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
             try
             {
-                if (isConnected)
-                    return;
-
                 // The session opens without a lock and with a 10 s timeout, so every later Send
                 // and Query waits at most that long.
                 this.fIO.IO = (IMessage)rm.Open(address, AccessMode.NO_LOCK, 0, "Timeout = 10000");
@@ -809,12 +808,14 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         }
 
         /// <summary>
-        /// Only resets the flags. Nothing here closes the VISA session.
+        /// Resets the flags and closes the VISA sessions opened in Connect.
         /// </summary>
         public override void Close()
         {
             hardwareResource.Connected = false;
             isConnected = false;
+            fIO?.IO?.Close();
+            this.IO?.Close();
         }
 
         public void Abort()
@@ -1390,7 +1391,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 string outRoute = this.Query(":OUTP1:ROUT?");
-                if (outRoute.ToUpper().Contains("AC"))
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     double result = this.QueryNumber(":AC1:VOLT:AMPL?");
                     return result;
@@ -1409,7 +1410,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             set
             {
                 string outRoute = this.Query(":OUTP1:ROUT?");
-                if (outRoute.ToUpper().Contains("AC"))
+                if (outRoute.ToUpper().StartsWith("AC"))
                     this.SendNumber(":AC1:VOLT:AMPL ", value);
                 else if (outRoute.ToUpper().Contains("DC"))
                     this.SendNumber(":DC1:VOLTage:AMPLitude ", value);
@@ -1423,7 +1424,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 string outRoute = this.Query(":OUTP2:ROUT?");
-                if (outRoute.ToUpper().Contains("AC"))
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     double result = this.QueryNumber(":AC2:VOLT:AMPL?");
                     return result;
@@ -1442,7 +1443,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             set
             {
                 string outRoute = this.Query(":OUTP2:ROUT?");
-                if (outRoute.ToUpper().Contains("AC"))
+                if (outRoute.ToUpper().StartsWith("AC"))
                     this.SendNumber(":AC2:VOLT:AMPL ", value);
                 else if (outRoute.ToUpper().Contains("DC"))
                     this.SendNumber(":DC2:VOLTage:AMPLitude ", value);
@@ -1459,7 +1460,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 string outRoute = this.Query(":OUTP1:ROUT?");
-                if (outRoute.ToUpper().Contains("AC"))
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     return 0;
                 }
@@ -1477,7 +1478,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             set
             {
                 string outRoute = this.Query(":OUTP1:ROUT?");
-                if (outRoute.ToUpper().Contains("AC"))
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     return;
                 }
@@ -1493,7 +1494,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             get
             {
                 string outRoute = this.Query(":OUTP2:ROUT?");
-                if (outRoute.ToUpper().Contains("AC"))
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     return 0;
                 }
@@ -1511,7 +1512,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             set
             {
                 string outRoute = this.Query(":OUTP2:ROUT?");
-                if (outRoute.ToUpper().Contains("AC"))
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     return;
                 }
