@@ -84,14 +84,14 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 // and the count plus one.
                 DummyWaveformCount = (int)Math.Floor(value / stepDelay); //IQ信号分离后，根据IQ延时插入空的IQ波形长度    
 
-                // Distance from the requested delay to the segment boundary at the truncated
+                // Distance from the requested delay to the segment boundary at the floored
                 // count.
                 double tmpValueDown = Math.Abs(value - DummyWaveformCount * GRANULARTY_LENGTH * 1.0 / sampleRate);
                 // Distance to the next boundary up. On a tie the lower count wins because the
                 // comparison uses <=.
                 double tmpValueUp = Math.Abs(value - (DummyWaveformCount + 1) * GRANULARTY_LENGTH * 1.0 / sampleRate);
 
-                // Example at 15.36e6 Hz with a value of 50 us: the truncated count is 1 (31.25 us,
+                // Example at 15.36e6 Hz with a value of 50 us: the floored count is 1 (31.25 us,
                 // 18.75 us away), count 2 is 62.5 us (12.5 us away), so 2 is chosen.
                 DummyWaveformCount = (tmpValueDown) <= (tmpValueUp) ? DummyWaveformCount : DummyWaveformCount + 1;
 

@@ -65,7 +65,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 double remainDelay2 = Math.Abs(value - (DelaySampleCount + 1) * (1.0 / sampleRate));
                 DelaySampleCount = remainDelay1 <= remainDelay2 ? DelaySampleCount : DelaySampleCount + 1;
                 // Worked example at 15.36 MHz (period about 65.104 ns) with value = 100 ns. The
-                // truncated count is 1, with remainders of 34.9 ns and 30.2 ns, so the count
+                // floored count is 1, with remainders of 34.9 ns and 30.2 ns, so the count
                 // becomes 2. That leaves iqDelay = 100 - 130.208 = -30.208 ns.
                 iqDelay = value - DelaySampleCount * (1.0 / sampleRate);
 
