@@ -155,6 +155,9 @@ namespace M8190A
         catch (IOException)
         {
           // The session was closed.
+        }
+        finally
+        {
           Interlocked.Decrement(ref this.sessions);
         }
       }
