@@ -34,7 +34,6 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
           this.ModelConnect();
 
-          bool connected = this.Model.IsConnected;
           var tsAfter = DateTime.Now;
           var delta = tsAfter - tsBefore;
           // The connect step is padded to at least 200 ms, so IsConnecting stays set long enough
@@ -52,7 +51,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
     }
 
     /// <summary>
-    /// Step 2.
+    /// Connects the model.
     /// </summary>
     public void ModelConnect()
     {
