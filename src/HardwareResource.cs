@@ -199,13 +199,11 @@ namespace SignalStudio
         this.SerialNumber = idents[2].Trim();
         this.FirmwareRevision = idents[3].Trim();
         scpi.WriteString("*OPT?", true);
-        string opts = scpi.ReadString();
-        this.Options = opts;
+        this.Options = scpi.ReadString();
         // The reply is read here, so it is not left in the instrument's output buffer for the
         // next query.
         scpi.WriteString(":SYSTem:LICense:EXTernal:LIST?", true);
-        string expt = scpi.ReadString();
-        this.ExtOptions = expt;
+        this.ExtOptions = scpi.ReadString();
         this.Connected = true;
       }
     }
@@ -259,18 +257,17 @@ namespace SignalStudio
         return string.Empty;
       }
 
-      var me = this;
       // Each entry is matched as Has does, so "55" is missing when Options is "551 552". Null and
       // blank entries are ignored, and entries are trimmed before matching.
-      var misingOptions = requiredOptions.Where(x => x != null).Select(x => x.Trim()).Where(x => x.Length > 0 && !me.Has(x)).ToArray();
-      if (misingOptions.Length != 0)
+      var missingOptions = requiredOptions.Where(x => x != null).Select(x => x.Trim()).Where(x => x.Length > 0 && !this.Has(x)).ToArray();
+      if (missingOptions.Length != 0)
       {
         // The singular message names only the first missing option; with several missing options
         // the next line replaces it with a joined list.
-        string text = string.Format("Option {0} is required for {1}.", misingOptions[0], me.ModelNumber);
-        if (misingOptions.Length > 1)
+        string text = string.Format("Option {0} is required for {1}.", missingOptions[0], this.ModelNumber);
+        if (missingOptions.Length > 1)
         {
-          text = string.Format("Options {0} are required for {1}.", Join(misingOptions), me.ModelNumber);
+          text = string.Format("Options {0} are required for {1}.", Join(missingOptions), this.ModelNumber);
         }
 
         if (canThrowException)
@@ -317,16 +314,15 @@ namespace SignalStudio
         return string.Empty;
       }
 
-      var me = this;
       // Matches each entry as Has does, like CheckAll, so an entry only inside a longer option
       // does not count.
-      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && me.Has(x));
+      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && this.Has(x));
       if (matchingOption == null)
       {
-        string text = string.Format("Option {0} is required for {1}.", requiredOptions[0], me.ModelNumber);
+        string text = string.Format("Option {0} is required for {1}.", requiredOptions[0], this.ModelNumber);
         if (requiredOptions.Length > 0)
         {
-          text = string.Format("One of the options({0}) is required for {1}.", string.Join("/", requiredOptions), me.ModelNumber);
+          text = string.Format("One of the options({0}) is required for {1}.", string.Join("/", requiredOptions), this.ModelNumber);
         }
 
         if (canThrowException)
@@ -372,8 +368,7 @@ namespace SignalStudio
         return true;
       }
 
-      var me = this;
-      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && me.Has(x));
+      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && this.Has(x));
       return matchingOption != null;
     }
 
