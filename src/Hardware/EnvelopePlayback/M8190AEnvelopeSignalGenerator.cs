@@ -266,9 +266,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             for (int i = 0; i < waveformData.Length; i++)
             {
                 // Inputs are assumed to lie in [-1, 1]: 1.0 gives 8191, the largest 14-bit value.
-                newWaveformData[i] = (short)((float)waveformData[i] * 8191.0f);
+                newWaveformData[i] = (short)(waveformData[i] * 8191.0f);
                 // The shift is done on an int and then cast back; +/-8191 shifted still fits.
-                newWaveformData[i] = (short)((short)newWaveformData[i] << 2);
+                newWaveformData[i] = (short)(newWaveformData[i] << 2);
             }
 
             //- Download

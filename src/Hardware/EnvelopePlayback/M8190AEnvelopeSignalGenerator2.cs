@@ -283,7 +283,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             byte[] dataZero = new byte[waveformData.Length * 2];
             for (int i = 0; i < waveformData.Length; i++)
             {
-                short asShort = (short)(0);
+                short asShort = 0;
                 short asShortShifted = (short)(asShort << 2);
                 dataZero[dataIndex++] = (byte)asShortShifted;
                 dataZero[dataIndex++] = (byte)(asShortShifted >> 8);
@@ -530,8 +530,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             // This writes one entry of a channel's sequence table, in the order: index, control
             // word, two loop counts, segment ID, start offset and end offset. The end offset is
             // inclusive, so a span from s to e plays e − s + 1 samples.
-            fIO.WriteString(string.Format(":SOURce:STABle{0}:DATA {1},{2},{3},{4},{5},{6},{7}", new object[]{channel, index, control, seqLoop, segLoop,
-                segId, segStartOff, segEndOff}), true);
+            fIO.WriteString(string.Format(":SOURce:STABle{0}:DATA {1},{2},{3},{4},{5},{6},{7}", channel, index, control, seqLoop, segLoop,
+                segId, segStartOff, segEndOff), true);
         }
 
         public override void Connect(string address)
@@ -557,7 +557,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 {
                     hardwareResource.Connected = true;
                     isConnected = true;
-                    ((LogBase)this.Log).Info("M8190A is connected: " + hardwareResource.SerialNumber);
+                    this.Log.Info("M8190A is connected: " + hardwareResource.SerialNumber);
                     // The 002 and AMP options are required. The exceptions thrown here are caught
                     // below and rethrown with the initialization prefix, and isConnected ends up
                     // false even though the session was opened.
@@ -578,7 +578,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 {
                     hardwareResource.Connected = false;
                     isConnected = false;
-                    ((LogBase)this.Log).WriteLine(TraceLevel.Warning, "M8190A is not connected");
+                    this.Log.WriteLine(TraceLevel.Warning, "M8190A is not connected");
                 }
             }
             catch (Exception e)
