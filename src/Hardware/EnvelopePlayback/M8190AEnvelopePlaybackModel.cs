@@ -210,17 +210,17 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         this.driver.AmplitudeOffsetChannel2 = this.EnvelopeSignalGeneratorModel.VoltageOffset;
         // The DC amplitude limits are read after the offset is written, because the allowed
         // amplitude range depends on the current offset.
-        double maxmialDCAmp = this.driver.DCAmplitudeMaxChannel2;
-        double minmialDCAmp = this.driver.DCAmplitudeMinChannel2;
-        this.log.WriteLine(System.Diagnostics.TraceLevel.Verbose, "With Current DC Offset, Maxmial DC amplitude which can be set is: " + maxmialDCAmp.ToString() + "V");
-        this.log.WriteLine(System.Diagnostics.TraceLevel.Verbose, "With Current DC Offset, Minmial DC amplitude which can be set is: " + minmialDCAmp.ToString() + "V");
+        double maximalDCAmp = this.driver.DCAmplitudeMaxChannel2;
+        double minimalDCAmp = this.driver.DCAmplitudeMinChannel2;
+        this.log.WriteLine(System.Diagnostics.TraceLevel.Verbose, "With Current DC Offset, Maxmial DC amplitude which can be set is: " + maximalDCAmp.ToString() + "V");
+        this.log.WriteLine(System.Diagnostics.TraceLevel.Verbose, "With Current DC Offset, Minmial DC amplitude which can be set is: " + minimalDCAmp.ToString() + "V");
         // Out-of-range voltages are only logged as warnings; they are still written to both
         // channels.
-        if (this.EnvelopeSignalGeneratorModel.Voltage > maxmialDCAmp)
+        if (this.EnvelopeSignalGeneratorModel.Voltage > maximalDCAmp)
         {
           this.log.WriteLine(System.Diagnostics.TraceLevel.Warning, "Volatge is higher than maxmial value which can be set to M8190A, which has risk to turn off the output");
         }
-        if (this.EnvelopeSignalGeneratorModel.Voltage < minmialDCAmp)
+        if (this.EnvelopeSignalGeneratorModel.Voltage < minimalDCAmp)
         {
           this.log.WriteLine(System.Diagnostics.TraceLevel.Warning, "Volatge is lower than minmial value which can be set to M8190A,which has risk to turn off the output");
         }

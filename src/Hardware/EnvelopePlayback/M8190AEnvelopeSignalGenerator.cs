@@ -17,7 +17,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
     {
         #region Private Fields
 
-        private const int GRANULARTY_LENGTH = 480;
+        private const int GRANULARITY_LENGTH = 480;
         private bool isConnected;  // is Hardware connected?
         private float amplitude = 1.5f; //volt
         private int dummyWaveformLength;
@@ -78,7 +78,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 // Delay is split into whole padding segments plus a small residual per channel.
                 // One step is one 480-sample segment: at the default 15.36e6 Hz that is 480 /
                 // 15.36e6 = 31.25 us.
-                double stepDelay = 1.0 / sampleRate * GRANULARTY_LENGTH; //为保证RF同步，IQ延时需要是AIQ48320/AIQ16320的整数倍
+                double stepDelay = 1.0 / sampleRate * GRANULARITY_LENGTH; //为保证RF同步，IQ延时需要是AIQ48320/AIQ16320的整数倍
 
                 // The floor, for negative delays too; the next lines choose the nearer of this count
                 // and the count plus one.
@@ -86,10 +86,10 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
                 // Distance from the requested delay to the segment boundary at the floored
                 // count.
-                double tmpValueDown = Math.Abs(value - DummyWaveformCount * GRANULARTY_LENGTH * 1.0 / sampleRate);
+                double tmpValueDown = Math.Abs(value - DummyWaveformCount * GRANULARITY_LENGTH * 1.0 / sampleRate);
                 // Distance to the next boundary up. On a tie the lower count wins because the
                 // comparison uses <=.
-                double tmpValueUp = Math.Abs(value - (DummyWaveformCount + 1) * GRANULARTY_LENGTH * 1.0 / sampleRate);
+                double tmpValueUp = Math.Abs(value - (DummyWaveformCount + 1) * GRANULARITY_LENGTH * 1.0 / sampleRate);
 
                 // Example at 15.36e6 Hz with a value of 50 us: the floored count is 1 (31.25 us,
                 // 18.75 us away), count 2 is 62.5 us (12.5 us away), so 2 is chosen.
@@ -97,7 +97,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
                 // The residual can be negative when rounding went up. In the example above it is
                 // 50 - 62.5 = -12.5 us.
-                iqDelay = value - DummyWaveformCount * GRANULARTY_LENGTH * 1.0 / sampleRate;
+                iqDelay = value - DummyWaveformCount * GRANULARITY_LENGTH * 1.0 / sampleRate;
 
                 // The sign of the residual decides which channel is delayed. The other channel's
                 // delays are zeroed so that only one channel carries the offset.
@@ -275,9 +275,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             this.fileName = instrumentFileName;
 
 
-            // The padding segment is 480 zero samples. Its length must equal GRANULARTY_LENGTH,
+            // The padding segment is 480 zero samples. Its length must equal GRANULARITY_LENGTH,
             // because TriggerDelay counts delay in whole segments of this size.
-            short[] dummyData = new short[GRANULARTY_LENGTH]; // IQ Delay fix to A16320, arbitrary*480 sample points
+            short[] dummyData = new short[GRANULARITY_LENGTH]; // IQ Delay fix to A16320, arbitrary*480 sample points
             // A new short array is already zero-filled, so this call does not change any value.
             dummyData.Initialize();
 
@@ -295,7 +295,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
             // These lengths feed the segment end offsets in Trig. They are only valid after
             // Download has run, and before that both are 0.
-            dummyWaveformLength = GRANULARTY_LENGTH;
+            dummyWaveformLength = GRANULARITY_LENGTH;
             envelopeWaveformLength = newWaveformData.Length;
         }
 
@@ -364,8 +364,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         public override void Trig()
         {
             // These queries hit the instrument, and their results are not used afterwards.
-            double cv1 = DCAmplitudeMAX;
-            double cv2 = DCAmplitudeMIN;
+            double dcAmplitudeMaxChannel1 = DCAmplitudeMAX;
+            double dcAmplitudeMinChannel1 = DCAmplitudeMIN;
             // Overwrites the count computed by TriggerDelay, so the sequence always plays exactly
             // one padding loop. Any channel alignment here comes from the coarse and fine delays
             // alone.
@@ -659,14 +659,14 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                var route = "";
-                route = Query(":TRAC1:DWID?");
+                var width = "";
+                width = Query(":TRAC1:DWID?");
                 // Compared in upper case. An unknown reply falls back to WPRecision.
-                if (route.ToUpper().StartsWith("WPR"))
+                if (width.ToUpper().StartsWith("WPR"))
                 {
                     return AxieAwgOutputDacWidth.WPRecision;
                 }
-                else if (route.ToUpper().StartsWith("WSP"))
+                else if (width.ToUpper().StartsWith("WSP"))
                 {
                     return AxieAwgOutputDacWidth.WSPeed;
                 }
@@ -685,13 +685,13 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                var route = "";
-                route = Query(":TRAC2:DWID?");
-                if (route.ToUpper().StartsWith("WPR"))
+                var width = "";
+                width = Query(":TRAC2:DWID?");
+                if (width.ToUpper().StartsWith("WPR"))
                 {
                     return AxieAwgOutputDacWidth.WPRecision;
                 }
-                else if (route.ToUpper().StartsWith("WSP"))
+                else if (width.ToUpper().StartsWith("WSP"))
                 {
                     return AxieAwgOutputDacWidth.WSPeed;
                 }
@@ -1354,17 +1354,17 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                double Cumode = QueryNumber(":INIT:CONT1?");
-                double Gamode = QueryNumber(":INIT:GATE1?");
+                double continuous = QueryNumber(":INIT:CONT1?");
+                double gated = QueryNumber(":INIT:GATE1?");
 
                 // Continuous takes priority. The gate state only matters when continuous is off.
-                if (Cumode == 1.0)
+                if (continuous == 1.0)
                 {
                     return AxieAwgTriggerMode.Continuous;
                 }
                 else
                 {
-                    if (Gamode == 0.0)
+                    if (gated == 0.0)
                     {
                         return AxieAwgTriggerMode.Triggered;
                     }
@@ -1403,16 +1403,16 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                double Cumode = QueryNumber(":INIT:CONT2?");
-                double Gamode = QueryNumber(":INIT:GATE2?");
+                double continuous = QueryNumber(":INIT:CONT2?");
+                double gated = QueryNumber(":INIT:GATE2?");
 
-                if (Cumode == 1.0)
+                if (continuous == 1.0)
                 {
                     return AxieAwgTriggerMode.Continuous;
                 }
                 else
                 {
-                    if (Gamode == 0.0)
+                    if (gated == 0.0)
                     {
                         return AxieAwgTriggerMode.Triggered;
                     }

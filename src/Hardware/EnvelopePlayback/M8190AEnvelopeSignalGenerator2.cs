@@ -17,9 +17,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
     [Obfuscation(Exclude = true)]
     public class M8190AEnvelopeSignalGenerator2 : ArbitraryWaveformGenerator
     {
-        private const int GRANULARTY_LENGTH = 48;
+        private const int GRANULARITY_LENGTH = 48;
         #region Constructors
-        private const int Miminal_GRANULARTY_Count = 10;
+        private const int MINIMAL_GRANULARITY_COUNT = 10;
         public M8190AEnvelopeSignalGenerator2()
         {
         }
@@ -72,12 +72,12 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 // DummyWaveformCount, plus a residual that goes to the channel delay lines.
                 // SampleRate, or ExternalFrequencyRaster, must be set before this property,
                 // because the split uses the rate in effect at assignment time.
-                double length = ((1 / this.sampleRate) * GRANULARTY_LENGTH);
+                double length = ((1 / this.sampleRate) * GRANULARITY_LENGTH);
                 // The floor gives the granule count just below the requested delay. Example: 10
                 // µs / 3.125 µs = 3.2, which gives 3.
                 DummyWaveformCount = (int)Math.Floor(value / length);
-                double leftError = Math.Abs(value - DummyWaveformCount * GRANULARTY_LENGTH * (1 / this.sampleRate));
-                double rightError = Math.Abs(value - ((DummyWaveformCount + 1) * GRANULARTY_LENGTH * (1 / this.sampleRate)));
+                double leftError = Math.Abs(value - DummyWaveformCount * GRANULARITY_LENGTH * (1 / this.sampleRate));
+                double rightError = Math.Abs(value - ((DummyWaveformCount + 1) * GRANULARITY_LENGTH * (1 / this.sampleRate)));
                 // The nearer of the two neighbouring granule counts is kept, and a tie goes to the
                 // lower one. Example: for 10 µs, 3 granules leave 0.625 µs and 4 granules leave
                 // 2.5 µs, so 3 is kept. This bounds the residual to half a granule, about ±1.5625
@@ -85,7 +85,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 DummyWaveformCount = leftError <= rightError ? DummyWaveformCount : DummyWaveformCount + 1;
                 // The residual can be positive or negative. In the 10 µs example it is 10 − 3 ×
                 // 3.125 = 0.625 µs.
-                iqDelay = value - (DummyWaveformCount * GRANULARTY_LENGTH * (1 / this.sampleRate));
+                iqDelay = value - (DummyWaveformCount * GRANULARITY_LENGTH * (1 / this.sampleRate));
                 // Set the instrument to the specified triggerDelay
                 double coarseDelay;
                 double fineDelay;
@@ -398,18 +398,18 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
         public override void Trig()
         {
-            var dcv = DCAmplitudeMAX;
-            var dcv1 = DCAmplitudeMIN;
+            var dcAmplitudeMaxChannel1 = DCAmplitudeMAX;
+            var dcAmplitudeMinChannel1 = DCAmplitudeMIN;
             // The count set by TriggerDelay decides the branch: with no whole granule of delay the
             // envelope plays alone.
             if (DummyWaveformCount != 0)
             {
-                // Entry 0 plays the last GRANULARTY_LENGTH samples of segment 1, repeated
+                // Entry 0 plays the last GRANULARITY_LENGTH samples of segment 1, repeated
                 // DummyWaveformCount times, and entry 1 plays all of segment 2 once. Both channels
                 // receive identical tables, so only the delay lines separate them.
-                MakeSequence(1, 0, 268435456, 1, DummyWaveformCount, 1, dummyWaveformLength - GRANULARTY_LENGTH, dummyWaveformLength - 1);
+                MakeSequence(1, 0, 268435456, 1, DummyWaveformCount, 1, dummyWaveformLength - GRANULARITY_LENGTH, dummyWaveformLength - 1);
                 MakeSequence(1, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
-                MakeSequence(2, 0, 268435456, 1, DummyWaveformCount, 1, dummyWaveformLength - GRANULARTY_LENGTH, dummyWaveformLength - 1);
+                MakeSequence(2, 0, 268435456, 1, DummyWaveformCount, 1, dummyWaveformLength - GRANULARITY_LENGTH, dummyWaveformLength - 1);
                 MakeSequence(2, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
                 // STS mode makes the channels run the sequence tables built above instead of a
                 // single selected segment.
@@ -446,17 +446,17 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
         public void Trig2()
         {
-            var dcv = DCAmplitudeMAX;
-            var dcv1 = DCAmplitudeMIN;
+            var dcAmplitudeMaxChannel1 = DCAmplitudeMAX;
+            var dcAmplitudeMinChannel1 = DCAmplitudeMIN;
             if (DummyWaveformCount != 0)
             {
                 // The filler window is the last 48 × DummyWaveformCount samples of the envelope
                 // segment itself. Example: a 2000-sample envelope with a count of 3 starts at 2000
                 // − 144 = 1856. The count must not exceed the envelope length divided by 48, or
                 // the start offset goes negative.
-                MakeSequence(1, 0, 268435456, 1, 1, 1, envelopeWaveformLength - GRANULARTY_LENGTH * DummyWaveformCount, envelopeWaveformLength - 1);
+                MakeSequence(1, 0, 268435456, 1, 1, 1, envelopeWaveformLength - GRANULARITY_LENGTH * DummyWaveformCount, envelopeWaveformLength - 1);
                 MakeSequence(1, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
-                MakeSequence(2, 0, 268435456, 1, 1, 1, envelopeWaveformLength - GRANULARTY_LENGTH * DummyWaveformCount, envelopeWaveformLength - 1);
+                MakeSequence(2, 0, 268435456, 1, 1, 1, envelopeWaveformLength - GRANULARITY_LENGTH * DummyWaveformCount, envelopeWaveformLength - 1);
                 MakeSequence(2, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
                 Send(":FUNC1:MODE STS");
                 Send(":FUNC2:MODE STS");
@@ -485,16 +485,16 @@ namespace SignalStudio.Hardware.EnvelopePlayback
 
         public void Trig3()
         {
-            var dcv = DCAmplitudeMAX;
-            var dcv1 = DCAmplitudeMIN;
+            var dcAmplitudeMaxChannel1 = DCAmplitudeMAX;
+            var dcAmplitudeMinChannel1 = DCAmplitudeMIN;
 
             // The filler segment from Download2 is used here. Above ten granules, the window is
             // measured back from the end of the whole filler segment.
-            if (DummyWaveformCount > Miminal_GRANULARTY_Count)
+            if (DummyWaveformCount > MINIMAL_GRANULARITY_COUNT)
             {
-                MakeSequence(1, 0, 268435456, 1, 1, 1, dummyWaveformLength - GRANULARTY_LENGTH * DummyWaveformCount, dummyWaveformLength - 1);
+                MakeSequence(1, 0, 268435456, 1, 1, 1, dummyWaveformLength - GRANULARITY_LENGTH * DummyWaveformCount, dummyWaveformLength - 1);
                 MakeSequence(1, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
-                MakeSequence(2, 0, 268435456, 1, 1, 1, dummyWaveformLength - GRANULARTY_LENGTH * DummyWaveformCount, dummyWaveformLength - 1);
+                MakeSequence(2, 0, 268435456, 1, 1, 1, dummyWaveformLength - GRANULARITY_LENGTH * DummyWaveformCount, dummyWaveformLength - 1);
                 MakeSequence(2, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
                 Send(":FUNC1:MODE STS");
                 Send(":FUNC2:MODE STS");
@@ -505,9 +505,9 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 // Example: a count of 3 gives (N + 480) − N − 144 = 336, so 144 prefix samples are
                 // played and then the copied envelope. This branch assumes that Download2, not
                 // Download, supplied the lengths.
-                MakeSequence(1, 0, 268435456, 1, 1, 1, dummyWaveformLength - envelopeWaveformLength - GRANULARTY_LENGTH * DummyWaveformCount, dummyWaveformLength - 1);
+                MakeSequence(1, 0, 268435456, 1, 1, 1, dummyWaveformLength - envelopeWaveformLength - GRANULARITY_LENGTH * DummyWaveformCount, dummyWaveformLength - 1);
                 MakeSequence(1, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
-                MakeSequence(2, 0, 268435456, 1, 1, 1, dummyWaveformLength - envelopeWaveformLength - GRANULARTY_LENGTH * DummyWaveformCount, dummyWaveformLength - 1);
+                MakeSequence(2, 0, 268435456, 1, 1, 1, dummyWaveformLength - envelopeWaveformLength - GRANULARITY_LENGTH * DummyWaveformCount, dummyWaveformLength - 1);
                 MakeSequence(2, 1, 1073807360, 1, 1, 2, 0, envelopeWaveformLength - 1);
                 Send(":FUNC1:MODE STS");
                 Send(":FUNC2:MODE STS");
@@ -1078,28 +1078,28 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             {
                 // The route is queried on every access. The AC, DC or DAC branch is chosen by a
                 // test on the reply: it starts with AC, or holds DC.
-                string outrout = Query(":OUTP1:ROUT?");
-                if (outrout.ToUpper().StartsWith("AC"))
+                string outRoute = Query(":OUTP1:ROUT?");
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     double amplitudeAC = QueryNumber(":AC1:VOLT:AMPL?");
                     return amplitudeAC;
                 }
-                else if (outrout.ToUpper().Contains("DC"))
+                else if (outRoute.ToUpper().Contains("DC"))
                 {
-                    double value2 = QueryNumber(":DC1:VOLT:AMPL?");
-                    return value2;
+                    double amplitudeDC = QueryNumber(":DC1:VOLT:AMPL?");
+                    return amplitudeDC;
                 }
                 double value = QueryNumber(":DAC1:VOLT:AMPL?");
                 return value;
             }
             set
             {
-                string outrout = Query(":OUTP1:ROUT?");
-                if (outrout.ToUpper().StartsWith("AC"))
+                string outRoute = Query(":OUTP1:ROUT?");
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     SendNumber(":AC1:VOLT:AMPL ", value);
                 }
-                else if (outrout.ToUpper().Contains("DC"))
+                else if (outRoute.ToUpper().Contains("DC"))
                 {
                     SendNumber(":DC1:VOLTage:AMPLitude ", value);
                 }
@@ -1114,28 +1114,28 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                string outrout = Query(":OUTP2:ROUT?");
-                if (outrout.ToUpper().StartsWith("AC"))
+                string outRoute = Query(":OUTP2:ROUT?");
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     double amplitudeAC = QueryNumber(":AC2:VOLT:AMPL?");
                     return amplitudeAC;
                 }
-                else if (outrout.ToUpper().Contains("DC"))
+                else if (outRoute.ToUpper().Contains("DC"))
                 {
-                    double value2 = QueryNumber(":DC2:VOLT:AMPL?");
-                    return value2;
+                    double amplitudeDC = QueryNumber(":DC2:VOLT:AMPL?");
+                    return amplitudeDC;
                 }
                 double value = QueryNumber(":DAC2:VOLT:AMPL?");
                 return value;
             }
             set
             {
-                string outrout = Query(":OUTP2:ROUT?");
-                if (outrout.ToUpper().StartsWith("AC"))
+                string outRoute = Query(":OUTP2:ROUT?");
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     SendNumber(":AC2:VOLT:AMPL ", value);
                 }
-                else if (outrout.ToUpper().Contains("DC"))
+                else if (outRoute.ToUpper().Contains("DC"))
                 {
                     SendNumber(":DC2:VOLTage:AMPLitude ", value);
                 }
@@ -1150,29 +1150,29 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                string outrout = Query(":OUTP1:ROUT?");
-                if (outrout.ToUpper().StartsWith("AC"))
+                string outRoute = Query(":OUTP1:ROUT?");
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     // The AC route has no offset here: the getter reports 0 and the setter sends
                     // nothing.
                     return 0;
                 }
-                else if (outrout.ToUpper().Contains("DC"))
+                else if (outRoute.ToUpper().Contains("DC"))
                 {
-                    double value2 = QueryNumber(":DC1:VOLT:OFFS?");
-                    return value2;
+                    double offsetDC = QueryNumber(":DC1:VOLT:OFFS?");
+                    return offsetDC;
                 }
                 double value = QueryNumber(":DAC1:VOLT:OFFS?");
                 return value;
             }
             set
             {
-                string outrout = Query(":OUTP1:ROUT?");
-                if (outrout.ToUpper().StartsWith("AC"))
+                string outRoute = Query(":OUTP1:ROUT?");
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     return;
                 }
-                else if (outrout.ToUpper().Contains("DC"))
+                else if (outRoute.ToUpper().Contains("DC"))
                 {
                     SendNumber(":DC1:VOLT:OFFS ", value);
                 }
@@ -1188,27 +1188,27 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         {
             get
             {
-                string outrout = Query(":OUTP2:ROUT?");
-                if (outrout.ToUpper().StartsWith("AC"))
+                string outRoute = Query(":OUTP2:ROUT?");
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     return 0;
                 }
-                else if (outrout.ToUpper().Contains("DC"))
+                else if (outRoute.ToUpper().Contains("DC"))
                 {
-                    double value2 = QueryNumber(":DC2:VOLT:OFFS?");
-                    return value2;
+                    double offsetDC = QueryNumber(":DC2:VOLT:OFFS?");
+                    return offsetDC;
                 }
                 double value = QueryNumber(":DAC2:VOLT:OFFS?");
                 return value;
             }
             set
             {
-                string outrout = Query(":OUTP2:ROUT?");
-                if (outrout.ToUpper().StartsWith("AC"))
+                string outRoute = Query(":OUTP2:ROUT?");
+                if (outRoute.ToUpper().StartsWith("AC"))
                 {
                     return;
                 }
-                else if (outrout.ToUpper().Contains("DC"))
+                else if (outRoute.ToUpper().Contains("DC"))
                 {
                     SendNumber(":DC2:VOLT:OFFS ", value);
                 }

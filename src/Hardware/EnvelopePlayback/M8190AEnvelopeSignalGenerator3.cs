@@ -21,7 +21,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         private int envelopeWaveformLength = 0;
         IResourceManager3 rm;
         IFormattedIO488 fIO;
-        const int GRANULARTY_LENGTH = 48;
+        const int GRANULARITY_LENGTH = 48;
         const double IQ_DELAY_RANGE = 0.00000001;
 
         int DummyWaveformCount = 0;
@@ -29,7 +29,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         int DelaySampleCount = 0;
         int preScaler = 0;
         AwgTriggerSlope awgTriggerSlope;
-        const int Miminal_GRANULARTY_Count = 10;
+        const int MINIMAL_GRANULARITY_COUNT = 10;
         bool outputEnabled = false;
         private string fileName = "";
       
@@ -293,7 +293,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             }
 
             // envelope data 
-            byte[] byteArray_envlelope = new byte[waveformData.Length * 2];
+            byte[] byteArray_envelope = new byte[waveformData.Length * 2];
 
             for (int idx = 0; idx < waveformData.Length; idx++)
             {
@@ -306,8 +306,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 short sdataWithMarker = (short)(sData << 2);
                 // Little-endian byte order: the low byte goes first, so 0x3FFC is written as 0xFC,
                 // 0x3F.
-                byteArray_envlelope[idx1++] = (byte)(sdataWithMarker);
-                byteArray_envlelope[idx1++] = (byte)(sdataWithMarker >> 8);
+                byteArray_envelope[idx1++] = (byte)(sdataWithMarker);
+                byteArray_envelope[idx1++] = (byte)(sdataWithMarker >> 8);
             }
             fileName = instrumentFileName;
 
@@ -330,14 +330,14 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             // Segment 1 is written before segment 2, so segment 2 (the envelope) is the one left
             // selected on each channel.
             DownloadWaveform(1, 1, byteArray_dummy.Length / 2, byteArray_dummy);
-            DownloadWaveform(1, 2, byteArray_envlelope.Length / 2, byteArray_envlelope);
+            DownloadWaveform(1, 2, byteArray_envelope.Length / 2, byteArray_envelope);
 
             DownloadWaveform(2, 1, byteArray_dummy.Length / 2, byteArray_dummy);
-            DownloadWaveform(2, 2, byteArray_envlelope.Length / 2, byteArray_envlelope);
+            DownloadWaveform(2, 2, byteArray_envelope.Length / 2, byteArray_envelope);
 
             // Trig computes its tail offsets from this value, the sample count of segment 1.
             dummyWaveformLength = byteArray_dummy.Length / 2;
-            envelopeWaveformLength = byteArray_envlelope.Length / 2;
+            envelopeWaveformLength = byteArray_envelope.Length / 2;
         }
 
         /// <summary>
@@ -357,7 +357,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             }
 
             // envelope data 
-            byte[] byteArray_envlelope = new byte[waveformData.Length * 2];
+            byte[] byteArray_envelope = new byte[waveformData.Length * 2];
 
             for (int idx = 0; idx < waveformData.Length; idx++)
             {
@@ -365,8 +365,8 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 sData = (short)(8191 * waveformData[idx]);
 
                 short sdataWithMarker = (short)(sData << 2);
-                byteArray_envlelope[idx1++] = (byte)(sdataWithMarker);
-                byteArray_envlelope[idx1++] = (byte)(sdataWithMarker >> 8);
+                byteArray_envelope[idx1++] = (byte)(sdataWithMarker);
+                byteArray_envelope[idx1++] = (byte)(sdataWithMarker >> 8);
             }
             fileName = instrumentFileName;
 
@@ -398,14 +398,14 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             this.Send(":TRACe2:DELete:ALL");
 
             DownloadWaveform(1, 1, byteArray_dummy.Length / 2, byteArray_dummy);
-            DownloadWaveform(1, 2, byteArray_envlelope.Length / 2, byteArray_envlelope);
+            DownloadWaveform(1, 2, byteArray_envelope.Length / 2, byteArray_envelope);
 
             DownloadWaveform(2, 1, byteArray_dummy.Length / 2, byteArray_dummy);
-            DownloadWaveform(2, 2, byteArray_envlelope.Length / 2, byteArray_envlelope);
+            DownloadWaveform(2, 2, byteArray_envelope.Length / 2, byteArray_envelope);
 
             // Unlike Download, this records the full segment-1 sample count, N + 480.
             dummyWaveformLength = byteArray_dummy.Length / 2;
-            envelopeWaveformLength = byteArray_envlelope.Length / 2;
+            envelopeWaveformLength = byteArray_envelope.Length / 2;
         }
 
 
@@ -421,7 +421,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             int idx1 = 0;
 
             // envelope data 
-            byte[] byteArray_envlelope = new byte[waveformData.Length * 2];
+            byte[] byteArray_envelope = new byte[waveformData.Length * 2];
 
             for (int idx = 0; idx < waveformData.Length; idx++)
             {
@@ -429,18 +429,18 @@ namespace SignalStudio.Hardware.EnvelopePlayback
                 sData = (short)(8191 * waveformData[idx]);
 
                 short sdataWithMarker = (short)(sData << 2);
-                byteArray_envlelope[idx1++] = (byte)(sdataWithMarker);
-                byteArray_envlelope[idx1++] = (byte)(sdataWithMarker >> 8);
+                byteArray_envelope[idx1++] = (byte)(sdataWithMarker);
+                byteArray_envelope[idx1++] = (byte)(sdataWithMarker >> 8);
             }
             fileName = instrumentFileName;
 
             this.Send(":TRACe1:DELete:ALL");
             this.Send(":TRACe2:DELete:ALL");
-            DownloadWaveform(1, 2, byteArray_envlelope.Length / 2, byteArray_envlelope);
-            DownloadWaveform(2, 2, byteArray_envlelope.Length / 2, byteArray_envlelope);
+            DownloadWaveform(1, 2, byteArray_envelope.Length / 2, byteArray_envelope);
+            DownloadWaveform(2, 2, byteArray_envelope.Length / 2, byteArray_envelope);
             // Trig2 and Trig3 take their segment end offsets from this value, so the matching
             // Download variant must run before them.
-            envelopeWaveformLength = byteArray_envlelope.Length / 2;
+            envelopeWaveformLength = byteArray_envelope.Length / 2;
         }
         /// <summary>
         /// Download waveform to segment only
@@ -520,22 +520,22 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             {
                 // sequence chain 1, tail of the dummy waveform
                 int segmentID = 1;
-                int segmentAndLoop = 2;
+                int envelopeSegmentID = 2;
 
                 // With dummyWaveformLength L, entry 0 plays the last granule, samples L-48 .. L-1.
                 // For example, L = 1000 gives 952 .. 999.
-                int startOffset = dummyWaveformLength - GRANULARTY_LENGTH * 1;
+                int startOffset = dummyWaveformLength - GRANULARITY_LENGTH * 1;
                 int endOffset = dummyWaveformLength - 1;
                 // Entry 0 and entry 1 carry different control words. The same pair is written to
                 // channel 2 so that both coupled channels run identical sequences.
                 MakeSequence(1, 0, 0x10000000, 1, DummyWaveformCount, segmentID, startOffset, endOffset);
                 // sequence chain 2, envelope waveform
-                MakeSequence(1, 1, 1073807360, 1, 1, segmentAndLoop, 0, envelopeWaveformLength - 1);
+                MakeSequence(1, 1, 1073807360, 1, 1, envelopeSegmentID, 0, envelopeWaveformLength - 1);
 
 
                 MakeSequence(2, 0, 0x10000000, 1, DummyWaveformCount, segmentID, startOffset, endOffset);
                 // sequence chain 2, envelope waveform
-                MakeSequence(2, 1, 1073807360, 1, 1, segmentAndLoop, 0, envelopeWaveformLength - 1);
+                MakeSequence(2, 1, 1073807360, 1, 1, envelopeSegmentID, 0, envelopeWaveformLength - 1);
 
                 this.Send(":FUNC1:MODE STS");
                 this.Send(":FUNC2:MODE STS");
@@ -588,21 +588,21 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             {
                 // sequence chain 1
                 int segmentID = 1;
-                int segmentAndLoop = 2;
+                int envelopeSegmentID = 2;
 
                 // Entry 0 plays the last 48 * DummyWaveformCount samples of segment 1, but the
                 // offsets are taken from the envelope length. With DummyWaveformCount 1 and an
                 // envelope of 1000 samples, it plays 952 .. 999.
-                int startOffset = envelopeWaveformLength - GRANULARTY_LENGTH * DummyWaveformCount;
+                int startOffset = envelopeWaveformLength - GRANULARITY_LENGTH * DummyWaveformCount;
                 int endOffset = envelopeWaveformLength - 1;
                 MakeSequence(1, 0, 0x10000000, 1, 1, segmentID, startOffset, endOffset);
                 // sequence chain 2
-                MakeSequence(1, 1, 1073807360, 1, 1, segmentAndLoop, 0, envelopeWaveformLength - 1);
+                MakeSequence(1, 1, 1073807360, 1, 1, envelopeSegmentID, 0, envelopeWaveformLength - 1);
 
                 MakeSequence(2, 0, 0x10000000, 1, 1, segmentID, startOffset, endOffset);
 
                 // sequence chain 2
-                MakeSequence(2, 1, 1073807360, 1, 1, segmentAndLoop, 0, envelopeWaveformLength - 1);
+                MakeSequence(2, 1, 1073807360, 1, 1, envelopeSegmentID, 0, envelopeWaveformLength - 1);
 
 
                 this.Send(":FUNC1:MODE STS");
@@ -703,10 +703,10 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         /// Writes one sequence-table row in the same command layout as MakeSequence, but the fields
         /// are filled as a command code, an idle sample and a delayed sample count.
         /// </summary>
-        private void AddIdleDelayIntoSequence(int channel, int index, uint control, int seqLoop, int commandcode, int idleSample, int ToBeDelayedSampleCounts, int deserved = 0)
+        private void AddIdleDelayIntoSequence(int channel, int index, uint control, int seqLoop, int commandcode, int idleSample, int ToBeDelayedSampleCounts, int reserved = 0)
         {
             fIO.WriteString(String.Format(":SOURce:STABle{0}:DATA {1},{2},{3},{4},{5},{6},{7}", channel, index, control,
-                seqLoop, commandcode, idleSample, ToBeDelayedSampleCounts, deserved), true);
+                seqLoop, commandcode, idleSample, ToBeDelayedSampleCounts, reserved), true);
         }
 
 
@@ -836,7 +836,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         #endregion instrument common method
 
 
-        #region Intstrument SCPI Command Set
+        #region Instrument SCPI Command Set
 
 
         #region AWG Frequency Commands
@@ -1809,14 +1809,14 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             // Gated when ":INIT:CONT1?" is not 1.
             get
             {
-                double result = this.QueryNumber(":INIT:CONT1?");
+                double continuous = this.QueryNumber(":INIT:CONT1?");
                 // 1: Continuous
-                double result2 = this.QueryNumber(":INIT:GATE1?");
+                double gated = this.QueryNumber(":INIT:GATE1?");
                 // 0: Triggered
 
-                if (result == 1)
+                if (continuous == 1)
                     return AxieAwgTriggerMode.Continuous;
-                if (result2 == 0)
+                if (gated == 0)
                     return AxieAwgTriggerMode.Triggered;
 
                 return AxieAwgTriggerMode.Gated;
@@ -1849,14 +1849,14 @@ namespace SignalStudio.Hardware.EnvelopePlayback
             // Gated when ":INIT:CONT2?" is not 1.
             get
             {
-                double result = this.QueryNumber(":INIT:CONT2?");
+                double continuous = this.QueryNumber(":INIT:CONT2?");
                 // 1: Continuous
-                double result2 = this.QueryNumber(":INIT:GATE2?");
+                double gated = this.QueryNumber(":INIT:GATE2?");
                 // 0: Triggered
 
-                if (result == 1)
+                if (continuous == 1)
                     return AxieAwgTriggerMode.Continuous;
-                if (result2 == 0)
+                if (gated == 0)
                     return AxieAwgTriggerMode.Triggered;
                 return AxieAwgTriggerMode.Gated;
             }
