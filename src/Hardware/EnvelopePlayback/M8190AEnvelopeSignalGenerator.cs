@@ -348,11 +348,11 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         private string GetNumericValues(short[] data)
         {
             StringBuilder values = new StringBuilder();
-            for (long i = data.Length, j = 0; j < i; j++)
+            for (long i = 0; i < data.Length; i++)
             {
                 // An empty array yields an empty string, which leaves the data command ending at
                 // the offset with no values.
-                values.Append("," + data[j].ToString());
+                values.Append("," + data[i].ToString());
             }
             return values.ToString();
         }
