@@ -186,7 +186,7 @@ namespace SignalStudio.Hardware.EnvelopePlayback
         this.driver.Abort();
     }
 
-    public override System.Collections.Generic.IEnumerable<InstrumentModel> SubModels()
+    public override IEnumerable<InstrumentModel> SubModels()
     {
       yield return EnvelopeSignalGeneratorModel;
     }
