@@ -314,10 +314,9 @@ namespace SignalStudio
         return string.Empty;
       }
 
-      // Matches each entry as Has does, like CheckAll, so an entry only inside a longer option
-      // does not count.
-      var matchingOption = requiredOptions.Where(x => x != null).Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0 && this.Has(x));
-      if (matchingOption == null)
+      // HasAny matches each entry as Has does, like CheckAll, so an entry only inside a longer
+      // option does not count.
+      if (!this.HasAny(requiredOptions))
       {
         string text = string.Format("Option {0} is required for {1}.", requiredOptions[0], this.ModelNumber);
         if (requiredOptions.Length > 0)
